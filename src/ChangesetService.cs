@@ -40,19 +40,19 @@ namespace DAL
                 var ds = DBHelper.ExecuteGetDataSet(CommandType.StoredProcedure, "proc_ChangesetSelect", "User,Role,Organization,Bedstand,Testtype,Vehicletype,Car,Flow,Flowversion,Instance,Trace,Deleted", parameters);
 
                 var Users = new List<User>();
-                // Only Email and Signature are checked for DBNull. Every other column is cast
-                // directly, so a null in any of them throws InvalidCastException and fails the
-                // entire changeset, not just this user.
+                // Only Organizations, Email and Signature are checked for DBNull. Every other column
+                // is cast directly, so a null in any of them throws InvalidCastException and fails
+                // the entire changeset, not just this user.
                 foreach (DataRow dr in ds.Tables["User"].Rows) {
                     User user = new User();
                     user.Id = (int)dr["Id"];
                     user.Name = (string)dr["Name"];
-                    var organizationsText = (string)dr["Organizations"];
+                    var organizationsText = DBNull.Value.Equals(dr["Organizations"]) ? "" : (string)dr["Organizations"];
                     // The organization list is stored as one comma-separated string and split with
                     // no trimming or filtering. For example "3,7,12" gives ["3","7","12"], while
-                    // "3, 7" gives ["3"," 7"]. An empty string gives a one-element array holding
-                    // "", not an empty array.
-                    var items = organizationsText.Split(new Char[] { ',' });
+                    // "3, 7" gives ["3"," 7"]. A NULL or empty column gives an empty array, as in
+                    // StartupService.
+                    var items = organizationsText != "" ? organizationsText.Split(new Char[] { ',' }) : new string[0];
                     user.Organizations = items;
                     user.Role = (int)dr["Role"];
                     user.Phone = (string)dr["Phone"];
@@ -130,6 +130,7 @@ namespace DAL
                     testtype.Name = (string)dr["Name"];
                     testtype.Nickname = (string)dr["Nickname"];
                     testtype.IsListable = (bool)dr["IsListable"];
+                    testtype.Organization = (int)dr["Organization"];
                     testtype.Description = (string)dr["Description"];
                     testtype.Creater = (int)dr["Creater"];
                     testtype.CreatedDate = (DateTime)dr["CreatedDate"];
