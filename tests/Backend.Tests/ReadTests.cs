@@ -56,7 +56,7 @@ namespace Backend.Tests
         public void TracesForExport_ByBedstandAndCar_WithCount()
         {
             int organization = Seed("Organization", new { Name = "导出组织", Description = "" });
-            int user = Seed("User", new { Name = "导出人", Phone = "", Password = "" });
+            int user = Seed("User", new { Name = "导出人", Role = 1, Phone = "", Password = "" });
             int vehicletype = Seed("Vehicletype", new { Name = "导出车型", Description = "" });
             int car = SeedCar("E-car"), bench = SeedBedstand("E-bench");
             int instance = Seed("Instance", new { Car = car, Bedstand = bench, Description = "", Flow = 0, Flowversion = 0 });
