@@ -79,20 +79,7 @@ namespace SqlServer
                 case "Vehicletype": usedBy = "select count(*) from Car where Vehicletype" + IdsIn; break;
                 default: return -2;
             }
-            try
-            {
-                if (Convert.ToInt32(call.Scalar(usedBy)) > 0)
-                {
-                    return 0;
-                }
-                call.Reply.Rows = call.Exec("delete from [" + table + "] where Id" + IdsIn);
-                call.Exec("insert into Deleted (Model, TargetIds, CreatedDate) values (@model, @ids, @Now)");
-                return 1;
-            }
-            catch (Exception)
-            {
-                throw new Refusal(0, -1);
-            }
+            return DeleteUnlessUsed(call, usedBy, "delete from [" + table + "] where Id" + IdsIn, "insert into Deleted (Model, TargetIds, CreatedDate) values (@model, @ids, @Now)");
         }
 
         static int OrganizationByIdDelete(Call call)
@@ -103,14 +90,20 @@ namespace SqlServer
                 + (select count(*) from Console where Organization = @Id)
                 + (select count(*) from Workshop where Organization = @Id)
                 + (select count(*) from [User] where ',' || Organizations || ',' like '%,' || @Id || ',%')";
+            return DeleteUnlessUsed(call, usedBy, "delete from Organization where Id = @Id", "insert into Deleted (Model, TargetIds, CreatedDate) values ('Organization', @Id, @Now)");
+        }
+
+        /// <summary>Returns 0 when a row is still used; else deletes, logs one Deleted row and returns 1; -1 on an exception.</summary>
+        static int DeleteUnlessUsed(Call call, string usedBy, string delete, string log)
+        {
             try
             {
-                if (Convert.ToInt32(call.Scalar(usedBy)) > 0)
+                if (Count(call, usedBy) > 0)
                 {
                     return 0;
                 }
-                call.Reply.Rows = call.Exec("delete from Organization where Id = @Id");
-                call.Exec("insert into Deleted (Model, TargetIds, CreatedDate) values ('Organization', @Id, @Now)");
+                call.Reply.Rows = call.Exec(delete);
+                call.Exec(log);
                 return 1;
             }
             catch (Exception)
@@ -118,7 +111,7 @@ namespace SqlServer
                 throw new Refusal(0, -1);
             }
         }
-    
+
         static int BedstandInsert(Call call)
         {
             call.Must(@"insert into Bedstand (Name, Nickname, Organization, Tag, Description, Status, RunningState, Creater, CreatedDate, Modifier, ModifiedDate)
@@ -132,13 +125,13 @@ namespace SqlServer
         static int BedstandSort(Call call)
         {
             call.Args["@Sort"] = call.Scalar("select Sort from Bedstand where Id = @BedstandId");
-            ResultSet neighbour = call.Query((bool)call["@IsReverse"]
-                ? "select Id, Sort from Bedstand where Sort > @Sort order by Sort limit 1"
-                : "select Id, Sort from Bedstand where Sort < @Sort order by Sort desc limit 1");
             if (call["@Sort"] == null)
             {
                 throw new Refusal(-1);
             }
+            ResultSet neighbour = call.Query((bool)call["@IsReverse"]
+                ? "select Id, Sort from Bedstand where Sort > @Sort order by Sort limit 1"
+                : "select Id, Sort from Bedstand where Sort < @Sort order by Sort desc limit 1");
             if (neighbour.Rows.Count == 0)
             {
                 throw new Refusal(-2);

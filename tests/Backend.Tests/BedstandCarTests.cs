@@ -9,7 +9,7 @@ namespace Backend.Tests
         [Fact]
         public void Bedstand_AddThenDelete()
         {
-            Bedstand model = new Bedstand { Name = "新台架", Nickname = "新", Organization = 1, Tag = "", Description = "", Creater = 1, CreatedDate = Day, Modifier = 1, ModifiedDate = Day };
+            Bedstand model = new Bedstand { Name = "新台架", Nickname = "新", Organization = 0, Tag = "", Description = "", Creater = 1, CreatedDate = Day, Modifier = 1, ModifiedDate = Day };
             Assert.True(BedstandService.AddBedstand(ref model, out string errMsg), errMsg);
             Assert.Equal(model.Id, model.Sort);
             var row = Rows("select Status, RunningState, Sort from Bedstand where Id = @Id", new { model.Id }).Rows[0];

@@ -47,11 +47,11 @@ namespace Backend.Tests
             int instance = Seed("Instance", new { Description = "", Flow = flow, Flowversion = SeedVersion(flow).Id });
             int[] ids =
             {
-                Seed("User", new { Name = "启动用户", Organizations = "1,2", Role = 1, Phone = "", Password = "" }),
+                Seed("User", new { Name = "启动用户", Organizations = "901,902", Role = 1, Phone = "", Password = "" }),
                 Seed("Role", new { Name = "启动角色" }),
                 Seed("Organization", new { Name = "启动组织", Description = "" }),
                 SeedBedstand("启动台架"),
-                Seed("Testtype", new { Name = "启动试验", Nickname = "", Organization = 3, Description = "" }),
+                Seed("Testtype", new { Name = "启动试验", Nickname = "", Organization = 903, Description = "" }),
                 Seed("Vehicletype", new { Name = "启动车型", Description = "" }),
                 SeedCar("启动车"), flow, (int)Value("select max(Id) from Flowversion"), instance,
                 SeedTrace(instance, "启动步骤", Day, null)
@@ -70,7 +70,7 @@ namespace Backend.Tests
             {
                 Assert.Contains(ids[i], lists[i]);
             }
-            Assert.Equal(new[] { "1", "2" }, model.Users.Single(u => u.Id == ids[0]).Organizations);
+            Assert.Equal(new[] { "901", "902" }, model.Users.Single(u => u.Id == ids[0]).Organizations);
         }
 
         [Fact]
@@ -80,7 +80,7 @@ namespace Backend.Tests
             int oldCar = SeedCar("旧车");
             int empty = Seed("User", new { Name = "无组织", Organizations = "", Role = 1, Phone = "", Password = "", ModifiedDate = later });
             int none = Seed("User", new { Name = "空组织", Role = 1, Phone = "", Password = "", ModifiedDate = later });
-            int testtype = Seed("Testtype", new { Name = "同步试验", Nickname = "", Organization = 5, Description = "", ModifiedDate = later });
+            int testtype = Seed("Testtype", new { Name = "同步试验", Nickname = "", Organization = 905, Description = "", ModifiedDate = later });
             int deleted = SeedCar("删除车");
             Assert.True(CarService.DeleteCarByIds(deleted.ToString(), out string errMsg), errMsg);
 
@@ -96,7 +96,7 @@ namespace Backend.Tests
                 Assert.Empty(changes.Users.Single(u => u.Id == user).Organizations);
                 Assert.Equal(startup.Users.Single(u => u.Id == user).Organizations, changes.Users.Single(u => u.Id == user).Organizations);
             }
-            Assert.Equal(5, changes.Testtypes.Single(t => t.Id == testtype).Organization);
+            Assert.Equal(905, changes.Testtypes.Single(t => t.Id == testtype).Organization);
         }
     }
 }

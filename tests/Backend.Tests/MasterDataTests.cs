@@ -25,9 +25,9 @@ namespace Backend.Tests
         [Fact]
         public void Testtype_AddModifyCheckRepeatDelete()
         {
-            Testtype model = new Testtype { Name = "排放", Nickname = "P", IsListable = true, Organization = 7, Description = "", Creater = 1, CreatedDate = Day, Modifier = 1, ModifiedDate = Day };
+            Testtype model = new Testtype { Name = "排放", Nickname = "P", IsListable = true, Organization = 907, Description = "", Creater = 1, CreatedDate = Day, Modifier = 1, ModifiedDate = Day };
             Assert.True(TesttypeService.AddTesttype(ref model, out string errMsg), errMsg);
-            Assert.Equal(7, Value("select Organization from Testtype where Id = @Id", new { model.Id }));
+            Assert.Equal(907, Value("select Organization from Testtype where Id = @Id", new { model.Id }));
 
             model.Name = "排放二";
             Assert.True(TesttypeService.ModifyTesttypeById(ref model, out errMsg), errMsg);
@@ -75,7 +75,7 @@ namespace Backend.Tests
         [Fact]
         public void Bedstand_ModifyAndCheckRepeat()
         {
-            Bedstand model = new Bedstand { Id = SeedBedstand("台架甲"), Name = "台架乙", Nickname = "乙", Organization = 1, Tag = "", Description = "", Modifier = 2, ModifiedDate = Day };
+            Bedstand model = new Bedstand { Id = SeedBedstand("台架甲"), Name = "台架乙", Nickname = "乙", Organization = 0, Tag = "", Description = "", Modifier = 2, ModifiedDate = Day };
             Assert.True(BedstandService.ModifyBedstandById(ref model, out string errMsg), errMsg);
             Assert.Equal("台架乙", Value("select Name from Bedstand where Id = @Id", new { model.Id }));
             Assert.True(BedstandService.CheckRepeat(new Bedstand { Name = "台架乙" }));
@@ -85,7 +85,7 @@ namespace Backend.Tests
         [Fact]
         public void Console_ModifyAndCheckRepeat()
         {
-            Console model = new Console { Id = SeedConsole("控制台甲", 1), Name = "控制台乙", Organization = 1, Description = "", HelpText = "", OnColor = "green", OffColor = "gray", OnYellowTimeout = 5, OnRedTimeout = 9, Modifier = 2, ModifiedDate = Day };
+            Console model = new Console { Id = SeedConsole("控制台甲", 0), Name = "控制台乙", Organization = 0, Description = "", HelpText = "", OnColor = "green", OffColor = "gray", OnYellowTimeout = 5, OnRedTimeout = 9, Modifier = 2, ModifiedDate = Day };
             Assert.True(ConsoleService.ModifyConsoleById(ref model, out string errMsg), errMsg);
             Assert.Equal(9, Value("select OnRedTimeout from Console where Id = @Id", new { model.Id }));
             Assert.True(ConsoleService.CheckRepeat(new Console { Name = "控制台乙" }));
@@ -105,10 +105,10 @@ namespace Backend.Tests
         [Fact]
         public void Workshop_ModifyAndCheckRepeat()
         {
-            int id = Seed("Workshop", new { Number = "W1", Organization = 1, Description = "", Modifier = 1, ModifiedDate = Day }, false);
-            Workshop model = new Workshop { Id = id, Number = "W2", Organization = 3, Description = "", Modifier = 2, ModifiedDate = Day };
+            int id = Seed("Workshop", new { Number = "W1", Organization = 0, Description = "", Modifier = 1, ModifiedDate = Day }, false);
+            Workshop model = new Workshop { Id = id, Number = "W2", Organization = 909, Description = "", Modifier = 2, ModifiedDate = Day };
             Assert.True(WorkshopService.ModifyWorkshopById(ref model, out string errMsg), errMsg);
-            Assert.Equal(3, Value("select Organization from Workshop where Id = @Id", new { Id = id }));
+            Assert.Equal(909, Value("select Organization from Workshop where Id = @Id", new { Id = id }));
             Assert.True(WorkshopService.CheckRepeat(new Workshop { Number = "W2" }));
             Assert.False(WorkshopService.CheckRepeat(model));
         }
@@ -128,7 +128,7 @@ namespace Backend.Tests
         [Fact]
         public void Delete_RefusedForRelatedData()
         {
-            int testtype = Seed("Testtype", new { Name = "T-used", Nickname = "", Organization = 1, Description = "" });
+            int testtype = Seed("Testtype", new { Name = "T-used", Nickname = "", Organization = 0, Description = "" });
             int organization = Seed("Organization", new { Name = "O-used", Description = "" });
             SeedCar("沪C-001", testtype: testtype, owner: organization);
 

@@ -69,7 +69,7 @@ namespace Backend.Tests
 
         protected static int SeedBedstand(string name, string status = "idle", string runningState = "待样")
         {
-            int id = Seed("Bedstand", new { Name = name, Nickname = name, Organization = 1, Status = status, RunningState = runningState, Tag = "", Description = "" });
+            int id = Seed("Bedstand", new { Name = name, Nickname = name, Organization = 0, Status = status, RunningState = runningState, Tag = "", Description = "" });
             Rows("update Bedstand set Sort = @id where Id = @id", new { id });
             return id;
         }
