@@ -329,7 +329,6 @@ namespace SqlServer
                     case 0x26: // INTN
                     case 0x68: // BITN
                     case 0x6F: // DATETIMN
-                    case 0x6D: // FLTN
                         {
                             Byte();
                             int length = Byte();
@@ -341,10 +340,6 @@ namespace SqlServer
                             if (type == 0x68)
                             {
                                 return v[0] != 0;
-                            }
-                            if (type == 0x6D)
-                            {
-                                return length == 4 ? BitConverter.ToSingle(v, 0) : BitConverter.ToDouble(v, 0);
                             }
                             if (type == 0x6F)
                             {
@@ -370,12 +365,10 @@ namespace SqlServer
                             return positive ? value : -value;
                         }
                     case 0xE7: // NVARCHAR
-                    case 0xEF: // NCHAR
-                    case 0xA7: // VARCHAR
                         {
                             int max = UShort();
                             Bytes(5);
-                            Encoding encoding = type == 0xA7 ? Encoding.UTF8 : Encoding.Unicode;
+                            Encoding encoding = Encoding.Unicode;
                             if (max != 0xFFFF)
                             {
                                 int length = UShort();
