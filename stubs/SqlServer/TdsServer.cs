@@ -71,7 +71,6 @@ namespace SqlServer
                             case 0x10: answer = LoginAnswer(); break;
                             case 0x01: answer = Batch(message); break;
                             case 0x03: answer = Rpc(message); break;
-                            case 0x06: answer = Done(0xFD, 0x20, 0, 0); break;
                             default: return;
                         }
                         WriteMessage(stream, answer);
@@ -346,8 +345,7 @@ namespace SqlServer
                                 return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(v, 0))
                                     .AddMilliseconds(Math.Round(BitConverter.ToUInt32(v, 4) / 0.3));
                             }
-                            return length == 8 ? BitConverter.ToInt64(v, 0) : length == 4 ? BitConverter.ToInt32(v, 0)
-                                : length == 2 ? BitConverter.ToInt16(v, 0) : (object)(int)v[0];
+                            return BitConverter.ToInt32(v, 0);
                         }
                     case 0x6A: // NUMERICN
                     case 0x6C: // DECIMALN

@@ -67,9 +67,9 @@ namespace Backend.Tests
             return Seed("Trace", new { Instance = instance, Step = step, Car = car, Bedstand = bedstand, Organization = organization, Handler = handler, Color = "green", IsFinished = end.HasValue, StartDate = start, EndDate = end });
         }
 
-        protected static int SeedBedstand(string name, string status = "idle", string runningState = "待样")
+        protected static int SeedBedstand(string name, string status = "idle")
         {
-            int id = Seed("Bedstand", new { Name = name, Nickname = name, Organization = 0, Status = status, RunningState = runningState, Tag = "", Description = "" });
+            int id = Seed("Bedstand", new { Name = name, Nickname = name, Organization = 0, Status = status, RunningState = "待样", Tag = "", Description = "" });
             Rows("update Bedstand set Sort = @id where Id = @id", new { id });
             return id;
         }
