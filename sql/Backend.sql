@@ -4,7 +4,7 @@ create table [User] (
     Id int identity(1,1) primary key,
     Name nvarchar(50) not null,
     Organizations nvarchar(max) null,
-    Role int not null,
+    Role int null,
     Phone nvarchar(50) not null,
     Email nvarchar(100) null,
     Password nvarchar(100) not null,

@@ -40,9 +40,9 @@ namespace DAL
                 var ds = DBHelper.ExecuteGetDataSet(CommandType.StoredProcedure, "proc_ChangesetSelect", "User,Role,Organization,Bedstand,Testtype,Vehicletype,Car,Flow,Flowversion,Instance,Trace,Deleted", parameters);
 
                 var Users = new List<User>();
-                // Only Organizations, Email and Signature are checked for DBNull. Every other column
-                // is cast directly, so a null in any of them throws InvalidCastException and fails
-                // the entire changeset, not just this user.
+                // Only Organizations, Role, Email and Signature are checked for DBNull. Every other
+                // column is cast directly, so a null in any of them throws InvalidCastException and
+                // fails the entire changeset, not just this user.
                 foreach (DataRow dr in ds.Tables["User"].Rows) {
                     User user = new User();
                     user.Id = (int)dr["Id"];
@@ -54,7 +54,7 @@ namespace DAL
                     // StartupService.
                     var items = organizationsText != "" ? organizationsText.Split(new Char[] { ',' }) : new string[0];
                     user.Organizations = items;
-                    user.Role = (int)dr["Role"];
+                    user.Role = DBNull.Value.Equals(dr["Role"]) ? null : (int?)dr["Role"];
                     user.Phone = (string)dr["Phone"];
                     user.Email = DBNull.Value.Equals(dr["Email"]) ? "" : (string)dr["Email"];
                     user.Password = (string)dr["Password"];

@@ -42,7 +42,7 @@ namespace DAL
                     string tmpOrg = (DBNull.Value.Equals(r["Organizations"]) ? "" : (string)r["Organizations"]);
                     string[] tmpOrgs = (tmpOrg != "" ? tmpOrg.Split(',') : new string[0]);
                     m.Organizations = tmpOrgs.ToArray();
-                    m.Role = (int?)r["Role"];
+                    m.Role = (DBNull.Value.Equals(r["Role"]) ? null : (int?)r["Role"]);
                     m.Phone = (string)r["Phone"];
                     m.Email = (DBNull.Value.Equals(r["Email"]) ? "" : (string)r["Email"]);
                     m.Password = (string)r["Password"];

@@ -79,7 +79,7 @@ namespace Backend.Tests
             DateTime token = DateTime.Now, later = token.AddDays(1);
             int oldCar = SeedCar("旧车");
             int empty = Seed("User", new { Name = "无组织", Organizations = "", Role = 1, Phone = "", Password = "", ModifiedDate = later });
-            int none = Seed("User", new { Name = "空组织", Role = 1, Phone = "", Password = "", ModifiedDate = later });
+            int none = Seed("User", new { Name = "空组织", Phone = "", Password = "", ModifiedDate = later });
             int testtype = Seed("Testtype", new { Name = "同步试验", Nickname = "", Organization = 905, Description = "", ModifiedDate = later });
             int deleted = SeedCar("删除车");
             Assert.True(CarService.DeleteCarByIds(deleted.ToString(), out string errMsg), errMsg);
@@ -87,7 +87,7 @@ namespace Backend.Tests
             Changeset changes = new Changeset();
             Assert.True(ChangesetService.GetChangeset(token, ref changes, out errMsg), errMsg);
             Startup startup = new Startup();
-            StartupService.GetStartup(ref startup, out errMsg);
+            Assert.True(StartupService.GetStartup(ref startup, out errMsg), errMsg);
 
             Assert.DoesNotContain(changes.Cars, c => c.Id == oldCar);
             Assert.Contains(changes.Deleteds, d => d.Model == "Car" && d.TargetIds == deleted.ToString());
@@ -95,7 +95,9 @@ namespace Backend.Tests
             {
                 Assert.Empty(changes.Users.Single(u => u.Id == user).Organizations);
                 Assert.Equal(startup.Users.Single(u => u.Id == user).Organizations, changes.Users.Single(u => u.Id == user).Organizations);
+                Assert.Equal(startup.Users.Single(u => u.Id == user).Role, changes.Users.Single(u => u.Id == user).Role);
             }
+            Assert.Null(changes.Users.Single(u => u.Id == none).Role);
             Assert.Equal(905, changes.Testtypes.Single(t => t.Id == testtype).Organization);
         }
     }
