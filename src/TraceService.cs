@@ -312,7 +312,7 @@ namespace DAL
             {
                 string sql = "";
                 SqlParameter[] sqlParams = new SqlParameter[1] { new SqlParameter("@Count", count) };
-                sql = "select * from (select *, ROW_NUMBER() over(partition by Instance order by Id desc) as rowNum from [Trace] where IsFinished = 1) t where t.rowNum <= 1 order by t.Instance, t.Id desc";
+                sql = "select * from (select *, ROW_NUMBER() over(partition by Instance order by Id desc) as rowNum from [Trace] where IsFinished = 1) t where t.rowNum <= @Count order by t.Instance, t.Id desc";
                 DataTable table = DBHelper.ExecuteGetDataTable(CommandType.Text, sql, sqlParams);
                 IList<Trace> list = new List<Trace>();
                 foreach (DataRow row in table.Rows)

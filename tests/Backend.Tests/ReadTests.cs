@@ -48,8 +48,8 @@ namespace Backend.Tests
             Assert.Equal(new[] { t1 }, TraceService.GetTraceByCar(car, null, D2, out errMsg).Select(t => t.Id));
             Assert.Equal(new[] { t2, t1 }, TraceService.GetTraceByBedstand(bench, D1, D3, out errMsg).Select(t => t.Id));
 
-            var previous = TraceService.GetTopPreviousTrace(10, out errMsg).Where(t => t.Instance == instance);
-            Assert.Equal(new[] { t2 }, previous.Select(t => t.Id));
+            Assert.Equal(new[] { t2 }, TraceService.GetTopPreviousTrace(1, out errMsg).Where(t => t.Instance == instance).Select(t => t.Id));
+            Assert.Equal(new[] { t2, t1 }, TraceService.GetTopPreviousTrace(2, out errMsg).Where(t => t.Instance == instance).Select(t => t.Id));
         }
 
         [Fact]
