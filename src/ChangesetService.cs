@@ -214,7 +214,7 @@ namespace DAL
                     Flowversions.Add(flowversion);
                 }
                 var Instances = new List<Instance>();
-                // Nine columns here are optional. Each is assigned only when it is not DBNull, so
+                // Eight columns here are optional. Each is assigned only when it is not DBNull, so
                 // a skipped property keeps the default from new Instance(). Consumers must treat
                 // that default as absent rather than as a real id or text.
                 foreach (DataRow dr in ds.Tables["Instance"].Rows) {

@@ -53,7 +53,7 @@ namespace DAL
                 {
                     EventLog eventLog = new EventLog();
                     eventLog.TargetIds = returnId.ToString();
-                    eventLog.CodeTag = "SendInstance";
+                    eventLog.CodeTag = "AddInstance";
                     eventLog.LogName = "添加工作单";
                     EventLogService.AddEventLog<Newinstance>(eventLog, model);
                     return true;
@@ -73,7 +73,7 @@ namespace DAL
                 }
                 ErrorLog errorLog = new ErrorLog();
                 errorLog.TargetIds = "0";
-                errorLog.CodeTag = "SendInstance";
+                errorLog.CodeTag = "AddInstance";
                 errorLog.LogName = "添加工作单";
                 errorLog.ErrorMsg = errMsg;
                 ErrorLogService.AddErrorLog<Newinstance>(errorLog, model);
@@ -84,7 +84,7 @@ namespace DAL
                 errMsg = ex.Message;
                 ErrorLog errorLog = new ErrorLog();
                 errorLog.TargetIds = "0";
-                errorLog.CodeTag = "SendInstance";
+                errorLog.CodeTag = "AddInstance";
                 errorLog.LogName = "添加工作单";
                 errorLog.ErrorMsg = ex.Message.ToString();
                 ErrorLogService.AddErrorLog<Newinstance>(errorLog, model);

@@ -137,7 +137,7 @@ namespace DAL
                 else if (!startDate.HasValue && endDate.HasValue)
                 {
                     sqlParams = new SqlParameter[2] { new SqlParameter("@Car", car), new SqlParameter("@EndDate", endDate.Value) };
-                    sql = "select * from [Trace] where Car = @Car and EndDate <= @EndDate order by StartDate desc";
+                    sql = "select * from [Trace] where Car = @Car and StartDate <= @EndDate order by StartDate desc";
                 }
                 else if (startDate.HasValue && !endDate.HasValue)
                 {
@@ -227,8 +227,8 @@ namespace DAL
             {
                 string sql = "";
                 SqlParameter[] sqlParams = null;
-                sqlParams = new SqlParameter[3] { new SqlParameter("@Bedstand", bedstand), new SqlParameter("@StartDate", startDate.Value), new SqlParameter("@EndDate", endDate.Value) };
-                sql = "select * from [Trace] where Bedstand = @Bedstand and StartDate between @StartDate and @EndDate order by StartDate desc";
+                sqlParams = new SqlParameter[3] { new SqlParameter("@Bedstand", bedstand), new SqlParameter("@StartDate", (object)startDate ?? DBNull.Value), new SqlParameter("@EndDate", (object)endDate ?? DBNull.Value) };
+                sql = "select * from [Trace] where Bedstand = @Bedstand and (@StartDate is null or StartDate >= @StartDate) and (@EndDate is null or StartDate <= @EndDate) order by StartDate desc";
                 DataTable table = DBHelper.ExecuteGetDataTable(CommandType.Text, sql, sqlParams);
                 IList<Trace> list = new List<Trace>();
                 foreach (DataRow row in table.Rows)
