@@ -402,15 +402,15 @@ namespace DAL
                 }
                 else
                 {
-                    switch (outState)
+                    switch ((RESULT)outState)
                     {
-                        case -200:
+                        case RESULT.STILLWORKETWORKEVENT:
                             errMsg = "检测到当前车辆有工作单未结束，不能执行退役操作";
                             break;
-                        case -100: 
+                        case RESULT.NOTIDLE: 
                             errMsg = "检测到当前车辆不是闲置状态，不能执行退役操作";
                             break;
-                        case -1:
+                        case RESULT.UPDATEFAIL:
                             errMsg = "修改车辆流转状态失败";
                             break;
                         default:
@@ -478,12 +478,12 @@ namespace DAL
                 }
                 else
                 {
-                    switch (outState)
+                    switch ((RESULT)outState)
                     {
-                        case -100:
+                        case RESULT.NOTRETIRE:
                             errMsg = "检测到当前车辆不是退役状态，不能执行还原操作";
                             break;
-                        case -1:
+                        case RESULT.UPDATEFAIL:
                             errMsg = "修改车辆流转状态失败";
                             break;
                         default:
