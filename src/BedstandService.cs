@@ -65,7 +65,7 @@ namespace DAL
 
                 if (id > 0)
                 {
-                    model.Id = int.Parse(sqlparams[10].Value.ToString());
+                    model.Id = id;
                     // The returned model gets Sort equal to its Id without reading the row back,
                     // so the event log records the model with both values set.
                     model.Sort = model.Id;
@@ -286,7 +286,7 @@ namespace DAL
                     new SqlParameter("@Id",model.Id)                  
                 };
 
-                System.Data.DataTable dtOutput = DBHelper.ExecuteGetDataTable(CommandType.Text, strSql, sqlparams);
+                DataTable dtOutput = DBHelper.ExecuteGetDataTable(CommandType.Text, strSql, sqlparams);
 
                 // Any matching row counts; the row contents are never read.
                 if (dtOutput.Rows.Count > 0)

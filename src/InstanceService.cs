@@ -374,7 +374,7 @@ namespace DAL
                 int returnId = int.Parse(parameters[28].Value.ToString());
                 if (returnId > 0)
                 {
-                    model.NewInstance = (int?)parameters[28].Value;
+                    model.NewInstance = returnId;
                     EventLog eventLog = new EventLog();
                     eventLog.TargetIds = returnId.ToString();
                     eventLog.CodeTag = "UpgradeInstance";

@@ -51,7 +51,7 @@ namespace DAL
 
                 // The return-value parameter is only populated after this call completes, which is
                 // why the key is read afterwards.
-                int result = (int)DBHelper.ExecuteNonQuery(CommandType.StoredProcedure, "proc_TesttypeInsert", sps);
+                int result = DBHelper.ExecuteNonQuery(CommandType.StoredProcedure, "proc_TesttypeInsert", sps);
                 if (result > 0)
                 {
                     // The new key comes from the procedure's return value: a return of 7 sets

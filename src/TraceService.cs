@@ -77,7 +77,7 @@ namespace DAL
                     }
                     if (!DBNull.Value.Equals(row["YellowDue"]))
                     {
-                        trace.YellowDue = (System.DateTime)row["YellowDue"];
+                        trace.YellowDue = (DateTime)row["YellowDue"];
                     }
                     if (!DBNull.Value.Equals(row["RedDue"]))
                     {
@@ -89,20 +89,20 @@ namespace DAL
                     trace.Instance = (int)row["Instance"];
                     if (!DBNull.Value.Equals(row["Handler"]))
                     {
-                        trace.Handler = (int?)row["Handler"];
+                        trace.Handler = (int)row["Handler"];
                     }
                     trace.Info = (string)row["Info"];
                     trace.IsFinished = (bool)row["IsFinished"];
                     trace.IsSkipWeekend = (bool)row["IsSkipWeekend"];
-                    trace.StartDate = (System.DateTime?)row["StartDate"];
+                    trace.StartDate = (DateTime?)row["StartDate"];
                     if (!DBNull.Value.Equals(row["EndDate"]))
                     {
-                        trace.EndDate = (System.DateTime?)row["EndDate"];
+                        trace.EndDate = (DateTime?)row["EndDate"];
                     }
                     trace.Creater = (int)row["Creater"];
-                    trace.CreatedDate = (System.DateTime)row["CreatedDate"];
+                    trace.CreatedDate = (DateTime)row["CreatedDate"];
                     trace.Modifier = (int)row["Modifier"];
-                    trace.ModifiedDate = (System.DateTime)row["ModifiedDate"];
+                    trace.ModifiedDate = (DateTime)row["ModifiedDate"];
                     list.Add(trace);
                 }
                 return list;
@@ -355,7 +355,7 @@ namespace DAL
                     }
                     if (!DBNull.Value.Equals(row["YellowDue"]))
                     {
-                        trace.YellowDue = (System.DateTime)row["YellowDue"];
+                        trace.YellowDue = (DateTime)row["YellowDue"];
                     }
                     if (!DBNull.Value.Equals(row["RedDue"]))
                     {
@@ -367,20 +367,20 @@ namespace DAL
                     trace.Instance = (int)row["Instance"];
                     if (!DBNull.Value.Equals(row["Handler"]))
                     {
-                        trace.Handler = (int?)row["Handler"];
+                        trace.Handler = (int)row["Handler"];
                     }
                     trace.Info = (string)row["Info"];
                     trace.IsFinished = (bool)row["IsFinished"];
                     trace.IsSkipWeekend = (bool)row["IsSkipWeekend"];
-                    trace.StartDate = (System.DateTime?)row["StartDate"];
+                    trace.StartDate = (DateTime?)row["StartDate"];
                     if (!DBNull.Value.Equals(row["EndDate"]))
                     {
-                        trace.EndDate = (System.DateTime?)row["EndDate"];
+                        trace.EndDate = (DateTime?)row["EndDate"];
                     }
                     trace.Creater = (int)row["Creater"];
-                    trace.CreatedDate = (System.DateTime)row["CreatedDate"];
+                    trace.CreatedDate = (DateTime)row["CreatedDate"];
                     trace.Modifier = (int)row["Modifier"];
-                    trace.ModifiedDate = (System.DateTime)row["ModifiedDate"];
+                    trace.ModifiedDate = (DateTime)row["ModifiedDate"];
                     list.Add(trace);
                 }
                 return list;

@@ -51,7 +51,7 @@ namespace DAL
 
                 // The count returned here decides success; the return-value parameter is only
                 // filled once the procedure has run, so it is read after this call, not before.
-                int result = (int)DBHelper.ExecuteNonQuery(CommandType.StoredProcedure, "proc_VehicletypeInsert", sps);
+                int result = DBHelper.ExecuteNonQuery(CommandType.StoredProcedure, "proc_VehicletypeInsert", sps);
                 if (result > 0)
                 {
                     // The procedure's return value is taken as the new key: if it returns 12,
