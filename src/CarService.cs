@@ -199,7 +199,7 @@ namespace DAL
         {
             string sqlStr;
             SqlParameter[] paramArray;
-            DataTable DataTable;
+            DataTable dataTable;
             try
             {
                 sqlStr = "select * from Car where Number = @Number and Id <> @Id";
@@ -208,8 +208,8 @@ namespace DAL
                     new SqlParameter("@Number",model.Number),
                     new SqlParameter("@Id", model.Id)
                 };
-                DataTable = DBHelper.ExecuteGetDataTable(CommandType.Text, sqlStr, paramArray);
-                if (DataTable.Rows.Count > 0)
+                dataTable = DBHelper.ExecuteGetDataTable(CommandType.Text, sqlStr, paramArray);
+                if (dataTable.Rows.Count > 0)
                 {
                     return true;
                 }
@@ -321,17 +321,15 @@ namespace DAL
             errMsg = "";
             try
             {
-                string sqlStr = "";
-                SqlParameter[] paramArray = null;
                 string[] idArray = ids.Split(',');
                 string[] paramNames = new string[idArray.Length];
-                paramArray = new SqlParameter[idArray.Length];
+                SqlParameter[] paramArray = new SqlParameter[idArray.Length];
                 for (int i = 0; i < idArray.Length; i++)
                 {
                     paramNames[i] = "@Id" + i;
                     paramArray[i] = new SqlParameter(paramNames[i], int.Parse(idArray[i].Trim()));
                 }
-                sqlStr = "select * from Car where Id in (" + string.Join(",", paramNames) + ")";
+                string sqlStr = "select * from Car where Id in (" + string.Join(",", paramNames) + ")";
 
                 // ********************** 读取数据表 **************************
                 DataTable dataTable = DBHelper.ExecuteGetDataTable(CommandType.Text, sqlStr, paramArray);

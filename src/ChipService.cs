@@ -24,10 +24,8 @@ namespace DAL
             errMsg = "";
             try
             {
-                string sqlText = "";
-                SqlParameter[] parameters = null;
-                sqlText = "select * from Chip where Trace = @Trace";
-                parameters = new SqlParameter[] { new SqlParameter("@Trace", trace) };
+                string sqlText = "select * from Chip where Trace = @Trace";
+                SqlParameter[] parameters = new SqlParameter[] { new SqlParameter("@Trace", trace) };
                 DataTable dataTable = DBHelper.ExecuteGetDataTable(CommandType.Text, sqlText, parameters);
                 IList<Chip> chips = new List<Chip>();
                 foreach (DataRow dataRow in dataTable.Rows)

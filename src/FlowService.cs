@@ -80,7 +80,7 @@ namespace DAL
         {
             string sqlStr;
             SqlParameter[] paramArray;
-            DataTable DataTable;
+            DataTable dataTable;
             try
             {
                 sqlStr = "select * from Flow where Name = @Name and Id <> @Id";
@@ -89,8 +89,8 @@ namespace DAL
                     new SqlParameter("@Name",model.Name),
                     new SqlParameter("@Id", model.Id)
                 };
-                DataTable = DBHelper.ExecuteGetDataTable(CommandType.Text, sqlStr, paramArray);
-                if (DataTable.Rows.Count > 0)
+                dataTable = DBHelper.ExecuteGetDataTable(CommandType.Text, sqlStr, paramArray);
+                if (dataTable.Rows.Count > 0)
                 {
                     return true;
                 }

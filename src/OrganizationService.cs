@@ -192,7 +192,7 @@ namespace DAL
         {
             string sqlStr;
             SqlParameter[] paramArray;
-            DataTable DataTable;
+            DataTable dataTable;
             try
             {
                 sqlStr = "select * from Organization where Name = @Name and Id <> @Id";
@@ -201,8 +201,8 @@ namespace DAL
                     new SqlParameter("@Name",model.Name),
                     new SqlParameter("@Id", model.Id)
                 };
-                DataTable = DBHelper.ExecuteGetDataTable(CommandType.Text, sqlStr, paramArray);
-                if (DataTable.Rows.Count > 0)
+                dataTable = DBHelper.ExecuteGetDataTable(CommandType.Text, sqlStr, paramArray);
+                if (dataTable.Rows.Count > 0)
                 {
                     return true;
                 }

@@ -225,10 +225,8 @@ namespace DAL
             errMsg = "";
             try
             {
-                string sql = "";
-                SqlParameter[] sqlParams = null;
-                sqlParams = new SqlParameter[3] { new SqlParameter("@Bedstand", bedstand), new SqlParameter("@StartDate", (object)startDate ?? DBNull.Value), new SqlParameter("@EndDate", (object)endDate ?? DBNull.Value) };
-                sql = "select * from [Trace] where Bedstand = @Bedstand and (@StartDate is null or StartDate >= @StartDate) and (@EndDate is null or StartDate <= @EndDate) order by StartDate desc";
+                SqlParameter[] sqlParams = new SqlParameter[3] { new SqlParameter("@Bedstand", bedstand), new SqlParameter("@StartDate", (object)startDate ?? DBNull.Value), new SqlParameter("@EndDate", (object)endDate ?? DBNull.Value) };
+                string sql = "select * from [Trace] where Bedstand = @Bedstand and (@StartDate is null or StartDate >= @StartDate) and (@EndDate is null or StartDate <= @EndDate) order by StartDate desc";
                 DataTable table = DBHelper.ExecuteGetDataTable(CommandType.Text, sql, sqlParams);
                 IList<Trace> list = new List<Trace>();
                 foreach (DataRow row in table.Rows)
@@ -310,9 +308,8 @@ namespace DAL
             errMsg = "";
             try
             {
-                string sql = "";
                 SqlParameter[] sqlParams = new SqlParameter[1] { new SqlParameter("@Count", count) };
-                sql = "select * from (select *, ROW_NUMBER() over(partition by Instance order by Id desc) as rowNum from [Trace] where IsFinished = 1) t where t.rowNum <= @Count order by t.Instance, t.Id desc";
+                string sql = "select * from (select *, ROW_NUMBER() over(partition by Instance order by Id desc) as rowNum from [Trace] where IsFinished = 1) t where t.rowNum <= @Count order by t.Instance, t.Id desc";
                 DataTable table = DBHelper.ExecuteGetDataTable(CommandType.Text, sql, sqlParams);
                 IList<Trace> list = new List<Trace>();
                 foreach (DataRow row in table.Rows)
