@@ -52,8 +52,7 @@ namespace DAL
                     // no trimming or filtering. For example "3,7,12" gives ["3","7","12"], while
                     // "3, 7" gives ["3"," 7"]. A NULL or empty column gives an empty array, as in
                     // StartupService.
-                    var items = organizationsText != "" ? organizationsText.Split(new Char[] { ',' }) : new string[0];
-                    user.Organizations = items;
+                    user.Organizations = organizationsText != "" ? organizationsText.Split(new Char[] { ',' }) : new string[0];
                     user.Role = DBNull.Value.Equals(dr["Role"]) ? null : (int?)dr["Role"];
                     user.Phone = (string)dr["Phone"];
                     user.Email = DBNull.Value.Equals(dr["Email"]) ? "" : (string)dr["Email"];

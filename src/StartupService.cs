@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 using System.Data;
 using System.Data.SqlClient;
@@ -40,8 +39,7 @@ namespace DAL
                     m.Name = (string)r["Name"];
                     //获取出的是以逗号分隔的字符串,转为string[]
                     string tmpOrg = (DBNull.Value.Equals(r["Organizations"]) ? "" : (string)r["Organizations"]);
-                    string[] tmpOrgs = (tmpOrg != "" ? tmpOrg.Split(',') : new string[0]);
-                    m.Organizations = tmpOrgs.ToArray();
+                    m.Organizations = (tmpOrg != "" ? tmpOrg.Split(',') : new string[0]);
                     m.Role = (DBNull.Value.Equals(r["Role"]) ? null : (int?)r["Role"]);
                     m.Phone = (string)r["Phone"];
                     m.Email = (DBNull.Value.Equals(r["Email"]) ? "" : (string)r["Email"]);
