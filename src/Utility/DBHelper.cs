@@ -40,8 +40,7 @@ namespace Utility
             using (SqlCommand command = CreateCommand(connection, commandType, commandText, parameters))
             {
                 connection.Open();
-                int count = command.ExecuteNonQuery();
-                return count;
+                return command.ExecuteNonQuery();
             }
         }
 
@@ -89,8 +88,7 @@ namespace Utility
             using (SqlCommand command = CreateCommand(connection, commandType, commandText, parameters))
             {
                 connection.Open();
-                object value = command.ExecuteScalar();
-                return value;
+                return command.ExecuteScalar();
             }
         }
     }
